@@ -1,0 +1,9 @@
+namespace BravaTor.Interfaces
+{
+    using System.Collections.Generic;
+
+    public interface IEncryption
+    {
+        IList<byte> Encrypt(IList<byte> keyBytes, IList<byte> cipherKey, IList<byte> cipherType);
+    }
+}

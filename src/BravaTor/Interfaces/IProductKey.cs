@@ -1,0 +1,10 @@
+namespace BravaTor.Interfaces
+{
+    using DTO;
+
+    public interface IProductKey
+    {
+        string GenerateProductKey(ProductKey context);
+        ProductKey DecryptProductKey( string productKey);
+    }
+}

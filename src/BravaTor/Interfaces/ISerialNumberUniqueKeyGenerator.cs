@@ -1,0 +1,7 @@
+namespace BravaTor.Interfaces
+{
+    public interface ISerialNumberUniqueKeyGenerator
+    {
+        string GetUniqueKey();
+    }
+}

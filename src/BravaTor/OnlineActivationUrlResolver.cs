@@ -1,0 +1,12 @@
+namespace BravaTor
+{
+    using Interfaces;
+
+    public class OnlineActivationUrlResolver : IOnlineActivationUrlResolver
+    {
+        public string Resolve()
+        {
+            return "http://test.services.example/api";
+        }
+    }
+}

@@ -1,0 +1,1 @@
+using System; using System.Collections.Generic; using System.Linq; using System.Text; namespace BravaTor.DTO { public class ProductKey { public Byte PartnerCode { get; set; } public Int64 Unique { get; set; } public Int64 NotUsed { get; set; } public string EncryptedKey { get; set; } public string DecryptedKey { get; set; } } }
