@@ -1,0 +1,8 @@
+namespace BravaTor.DTO
+{
+    public class LicenseCodes
+    {
+        public string ActivationCode { get; set; }
+        public string SerialNumber { get; set; }
+    }
+}
