@@ -84,6 +84,10 @@ public static class Program
 
         Console.WriteLine("Has a Content license: {0}", licenseManager.HasLicense(Product.Content) != null);
         Console.WriteLine("Has a QVR license: {0}", licenseManager.HasQvrLicense());
+
+        // 9. Serial number bound to this machine
+        var hddSerialNumber = LicenseManagerFactory.GetSerialNumberInstance<HddSerialNumberUniqueKeyGenerator>().GenerateSerialNumber(productKey);
+        Console.WriteLine("Machine-bound serial number: {0} (unique key {1}, product key {2})", hddSerialNumber.SerialNumberKey, hddSerialNumber.SerialNumberUniqueKey, serialNumbers.DecryptSerialNumber(hddSerialNumber).ProductKey.EncryptedKey);
     }
 
     private static string EditByte(string key, int index, byte value)

@@ -165,4 +165,18 @@ public class LicensingTests
         TestLicenseFetcher.Licenses.Add(NewLicense(serialNumber, Product.Qvr250, new DateTime(2030, 1, 1)));
         Assert.True(licenseManager.HasQvrLicense());
     }
+
+    [Fact]
+    public void MachineBoundSerialNumberCarriesThisMachinesVolumeSerial()
+    {
+        var serialNumbers = LicenseManagerFactory.GetSerialNumberInstance<HddSerialNumberUniqueKeyGenerator>();
+        var productKey = _productKeys.GenerateProductKey(new ProductKey { PartnerCode = 5, Unique = 77 });
+
+        var first = serialNumbers.DecryptSerialNumber(serialNumbers.GenerateSerialNumber(productKey));
+        var second = serialNumbers.DecryptSerialNumber(serialNumbers.GenerateSerialNumber(productKey));
+
+        Assert.Matches("^[0-9A-F]{12}$", first.SerialNumberUniqueKey);
+        Assert.Equal(first.SerialNumberUniqueKey, second.SerialNumberUniqueKey);
+        Assert.Equal(productKey, first.ProductKey.EncryptedKey);
+    }
 }
