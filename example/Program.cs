@@ -1,4 +1,5 @@
-// The caller's part: its own license fetcher, and each job through LicenseManagerFactory.
+// The caller's part: its own license fetcher and activation URL resolver, and each job through LicenseManagerFactory.
+// Online activation asks the server at ACTIVATION_SERVER_URL (default http://127.0.0.1:5080/); start the stand-in first.
 using System;
 using System.Collections.Generic;
 using BravaTor;
@@ -30,6 +31,14 @@ public class ExampleLicenseFetcher : ILicenseFetcher
     public IList<LicenseCodes> GetAccountLicenses(int accountId)
     {
         return Licenses;
+    }
+}
+
+public class ExampleActivationUrlResolver : IOnlineActivationUrlResolver
+{
+    public string Resolve()
+    {
+        return Environment.GetEnvironmentVariable("ACTIVATION_SERVER_URL") ?? "http://127.0.0.1:5080/";
     }
 }
 
@@ -88,6 +97,13 @@ public static class Program
         // 9. Serial number bound to this machine
         var hddSerialNumber = LicenseManagerFactory.GetSerialNumberInstance<HddSerialNumberUniqueKeyGenerator>().GenerateSerialNumber(productKey);
         Console.WriteLine("Machine-bound serial number: {0} (unique key {1}, product key {2})", hddSerialNumber.SerialNumberKey, hddSerialNumber.SerialNumberUniqueKey, serialNumbers.DecryptSerialNumber(hddSerialNumber).ProductKey.EncryptedKey);
+
+        // 7. and 8. Online activation
+        var onlineActivation = LicenseManagerFactory.GetOnlineActivationInstance<ExampleActivationUrlResolver>();
+        var activation = onlineActivation.Activate(new OnlineActivationContext { ProductKey = productKey, SerialNumber = serialNumber.SerialNumberKey, IpAddress = "127.0.0.1" });
+        Console.WriteLine("Activate: {0} {1}", activation.Status, activation.Message);
+        string newProductKey = null;
+        Run("Upgrade a WT3 license", () => onlineActivation.UpgradeWT3License(new UpgradeWizTeach3LicenseContext { Email = "user@example.com", WT3Key = "WT3-0000" }, ref newProductKey));
     }
 
     private static string EditByte(string key, int index, byte value)
@@ -101,7 +117,7 @@ public static class Program
         try
         {
             var result = job();
-            Console.WriteLine("{0}: {1}", name, result);
+            Console.WriteLine("{0}: {1}", name, result is OnlineActivationResult answer ? answer.Status + " " + answer.Message : result);
         }
         catch (Exception e)
         {
