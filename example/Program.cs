@@ -106,10 +106,13 @@ public static class Program
         Run("Upgrade a WT3 license", () => onlineActivation.UpgradeWT3License(new UpgradeWizTeach3LicenseContext { Email = "user@example.com", WT3Key = "WT3-0000" }, ref newProductKey));
     }
 
+    private static readonly ProductKeyFormatter Formatter = new ProductKeyFormatter();
+
     private static string EditByte(string key, int index, byte value)
     {
-        var hex = key.Replace(" ", "");
-        return hex.Substring(0, index * 2) + value.ToString("X2") + hex.Substring(index * 2 + 2);
+        var bytes = Formatter.ConvertToBytes(key);
+        bytes[index] = value;
+        return Formatter.ConvertToString(bytes);
     }
 
     private static void Run(string name, Func<object> job)

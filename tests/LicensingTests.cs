@@ -37,10 +37,13 @@ public class LicensingTests
     private readonly ISerialNumber _serialNumbers = LicenseManagerFactory.GetSerialNumberInstance<WebSerialNumberUniqueKeyGenerator>();
     private readonly IActivationCode _activationCodes = LicenseManagerFactory.GetActivationCodeInstance();
 
+    private static readonly ProductKeyFormatter Formatter = new ProductKeyFormatter();
+
     private static string EditByte(string key, int index, byte value)
     {
-        var hex = key.Replace(" ", "");
-        return hex.Substring(0, index * 2) + value.ToString("X2") + hex.Substring(index * 2 + 2);
+        var bytes = Formatter.ConvertToBytes(key);
+        bytes[index] = value;
+        return Formatter.ConvertToString(bytes);
     }
 
     private SerialNumber NewSerialNumber(out string productKey)
@@ -65,9 +68,7 @@ public class LicensingTests
         Assert.Equal(42, decrypted.PartnerCode);
         Assert.Equal(0x1234ABCD, decrypted.Unique);
 
-        var hex = key.Replace(" ", "");
-        var changed = (byte)(Convert.ToByte(hex.Substring(6, 2), 16) + 1);
-        Assert.Throws<InvalidDataException>(() => _productKeys.DecryptProductKey(EditByte(key, 3, changed)));
+        Assert.Throws<InvalidDataException>(() => _productKeys.DecryptProductKey(EditByte(key, 3, (byte)(Formatter.ConvertToBytes(key)[3] + 1))));
         Assert.Throws<InvalidDataException>(() => _productKeys.DecryptProductKey(EditByte(key, 0, 0)));
     }
 
@@ -76,12 +77,12 @@ public class LicensingTests
     {
         var serialNumber = NewSerialNumber(out var productKey);
 
-        var bytes = serialNumber.SerialNumberKey.Replace(" ", "");
-        Assert.Equal(32, bytes.Length);
+        var bytes = Formatter.ConvertToBytes(serialNumber.SerialNumberKey);
+        Assert.Equal(16, bytes.Count);
         var decrypted = _serialNumbers.DecryptSerialNumber(serialNumber);
         Assert.Equal(productKey, decrypted.ProductKey.EncryptedKey);
         Assert.Equal("000011110000", decrypted.SerialNumberUniqueKey);
-        Assert.Equal(Convert.ToByte(bytes.Substring(2, 2), 16), decrypted.CheckSum);
+        Assert.Equal(bytes[1], decrypted.CheckSum);
 
         Assert.Throws<NotSupportedException>(() => _serialNumbers.DecryptSerialNumber(new SerialNumber { SerialNumberKey = productKey }));
     }
@@ -102,7 +103,7 @@ public class LicensingTests
         Assert.Equal(0x12345699, _activationCodes.DecryptActivationCode(new ActivationCode { ActivationCodeKey = edited }).Tools);
 
         Assert.Throws<NullReferenceException>(() => _activationCodes.GenerateActivationCode(new ActivationCode()));
-        Assert.Throws<DataException>(() => _activationCodes.DecryptActivationCode(new ActivationCode { ActivationCodeKey = EditByte(key, 5, (byte)(Convert.ToByte(key.Replace(" ", "").Substring(10, 2), 16) + 1)) }));
+        Assert.Throws<DataException>(() => _activationCodes.DecryptActivationCode(new ActivationCode { ActivationCodeKey = EditByte(key, 5, (byte)(Formatter.ConvertToBytes(key)[5] + 1)) }));
     }
 
     [Fact]
