@@ -39,27 +39,27 @@ namespace BravaTor
             var cipher = _cipherResolver.GetRandomCipherForProductKeyGeneration();
 
             var partnerCode = context.PartnerCode;
-            var volume = context.Unique;
+            var unique = context.Unique;
 
             var rand = Convert.ToByte(Random.Next(0, 255));
             byte checkSum = 0;
 
-            var unique = volume.ToString("X8");
+            var uniqueHex = unique.ToString("X8");
 
-            var byte4 = Convert.ToByte(int.Parse(unique.Substring(0, 2), NumberStyles.HexNumber));
-            var byte5 = Convert.ToByte(int.Parse(unique.Substring(2, 2), NumberStyles.HexNumber));
-            var byte6 = Convert.ToByte(int.Parse(unique.Substring(4, 2), NumberStyles.HexNumber));
-            var byte7 = Convert.ToByte(int.Parse(unique.Substring(6, 2), NumberStyles.HexNumber));
+            var byte4 = Convert.ToByte(int.Parse(uniqueHex.Substring(0, 2), NumberStyles.HexNumber));
+            var byte5 = Convert.ToByte(int.Parse(uniqueHex.Substring(2, 2), NumberStyles.HexNumber));
+            var byte6 = Convert.ToByte(int.Parse(uniqueHex.Substring(4, 2), NumberStyles.HexNumber));
+            var byte7 = Convert.ToByte(int.Parse(uniqueHex.Substring(6, 2), NumberStyles.HexNumber));
 
-            var file = new List<byte> { cipher.Cipher, checkSum, partnerCode, byte4, byte5, byte6, byte7, rand };
+            var keyPacket = new List<byte> { cipher.Cipher, checkSum, partnerCode, byte4, byte5, byte6, byte7, rand };
 
-            checkSum = _checkSum.GenerateChecksum(file);
+            checkSum = _checkSum.GenerateChecksum(keyPacket);
 
-            file[1] = checkSum;
+            keyPacket[1] = checkSum;
 
-            var hex = _encryption.Encrypt(file, cipher.CipherKey, cipher.CipherType);
+            var encryptedKeyPacket = _encryption.Encrypt(keyPacket, cipher.CipherKey, cipher.CipherType);
 
-            return _productKeyFormatter.ConvertToString(hex);
+            return _productKeyFormatter.ConvertToString(encryptedKeyPacket);
         }
 
         public DTO.ProductKey DecryptProductKey(string productKey)
@@ -74,47 +74,47 @@ namespace BravaTor
 
                 var cipherResult = _cipherResolver.GetCipherForProductKeyGeneration(cypherId);
 
-                var parallelBytes = new List<byte>();
+                var decryptedKeyPacket = new List<byte>();
 
                 for (int i = 0; i < 8; i++)
                 {
-                    parallelBytes.Add(0x00);
+                    decryptedKeyPacket.Add(0x00);
                 }
 
                 for (int i = 0; i < 8; i++)
                 {
-                    parallelBytes[cipherResult.CipherType[i] - 0x01] = bytes[i];
+                    decryptedKeyPacket[cipherResult.CipherType[i] - 0x01] = bytes[i];
                 }
 
                 for (int i = 0; i < 8; i++)
                 {
-                    parallelBytes[i] = Convert.ToByte(_checkSum.RollBack255(parallelBytes[i] - cipherResult.CipherKey[i]));
+                    decryptedKeyPacket[i] = Convert.ToByte(_checkSum.RollBack255(decryptedKeyPacket[i] - cipherResult.CipherKey[i]));
                 }
 
-                output.DecryptedKey = _productKeyFormatter.ConvertToString(parallelBytes);
+                output.DecryptedKey = _productKeyFormatter.ConvertToString(decryptedKeyPacket);
 
-                var checkSumIsMatch = _checkSum.CheckSumIsMatch(parallelBytes);
+                var checkSumIsMatch = _checkSum.CheckSumIsMatch(decryptedKeyPacket);
 
                 if (!checkSumIsMatch)
                 {
                     throw new InvalidDataException("Checksum does not match");
                 }
 
-                output.PartnerCode = parallelBytes[2];
+                output.PartnerCode = decryptedKeyPacket[2];
 
-                var byte2 = parallelBytes[3];
-                var byte3 = parallelBytes[4];
-                var byte4 = parallelBytes[5];
-                var byte5 = parallelBytes[6];
+                var byte4 = decryptedKeyPacket[3];
+                var byte5 = decryptedKeyPacket[4];
+                var byte6 = decryptedKeyPacket[5];
+                var byte7 = decryptedKeyPacket[6];
 
-                output.NotUsed = parallelBytes[7];
+                output.NotUsed = decryptedKeyPacket[7];
 
-                var hex9 = byte2.ToString("X2");
-                var hex8 = byte3.ToString("X2");
-                var hex7 = byte4.ToString("X2");
-                var hex6 = byte5.ToString("X2");
+                var hex4 = byte4.ToString("X2");
+                var hex5 = byte5.ToString("X2");
+                var hex6 = byte6.ToString("X2");
+                var hex7 = byte7.ToString("X2");
 
-                var uniqueString = hex9 + hex8 + hex7 + hex6;
+                var uniqueString = hex4 + hex5 + hex6 + hex7;
 
                 output.Unique = Convert.ToInt64(int.Parse(uniqueString, NumberStyles.HexNumber));
             }

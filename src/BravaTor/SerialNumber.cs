@@ -71,55 +71,55 @@ namespace BravaTor
             //Clean the serial number key
             output.SerialNumberKey = _productKeyFormatter.CleanKey(output.SerialNumberKey);
 
-            var serialNumberkeyBytes = _productKeyFormatter.ConvertToBytes(context.SerialNumberKey);
+            var serialNumberKeyBytes = _productKeyFormatter.ConvertToBytes(context.SerialNumberKey);
 
-            if (serialNumberkeyBytes.Count != 16)
+            if (serialNumberKeyBytes.Count != 16)
             {
                 throw new NotSupportedException("Serial number is not supported or invalid");
             }
 
-            var cypherId = serialNumberkeyBytes[0];
+            var cypherId = serialNumberKeyBytes[0];
             var cypher = _cipherResolver.GetCipherForSerialNumberGeneration(cypherId);
 
-            var parallelBytes = new List<byte>();
+            var decryptedKeyPacket = new List<byte>();
 
             for (int i = 0; i < 16; i++)
             {
-                parallelBytes.Add(0x00);
+                decryptedKeyPacket.Add(0x00);
             }
 
             for (int i = 0; i < 16; i++)
             {
-                parallelBytes[cypher.CipherType[i] - 0x01] = serialNumberkeyBytes[i];
+                decryptedKeyPacket[cypher.CipherType[i] - 0x01] = serialNumberKeyBytes[i];
             }
 
             for (int i = 0; i < 16; i++)
             {
-                parallelBytes[i] = Convert.ToByte(_checkSum.RollBack255(parallelBytes[i] - cypher.CipherKey[i]));
+                decryptedKeyPacket[i] = Convert.ToByte(_checkSum.RollBack255(decryptedKeyPacket[i] - cypher.CipherKey[i]));
             }
 
-            output.DecryptedSerialNumberKey = _productKeyFormatter.ConvertToString(parallelBytes);
+            output.DecryptedSerialNumberKey = _productKeyFormatter.ConvertToString(decryptedKeyPacket);
 
-            var checkSumIsMatch = _checkSum.CheckSumIsMatch(parallelBytes);
+            var checkSumIsMatch = _checkSum.CheckSumIsMatch(decryptedKeyPacket);
 
             if (!checkSumIsMatch)
             {
                 throw new InvalidDataException("Checksum is invalid");
             }
 
-            var hex1 = parallelBytes[2];
-            var hex2 = parallelBytes[3];
-            var hex3 = parallelBytes[4];
-            var hex4 = parallelBytes[5];
+            var productKeyByte1 = decryptedKeyPacket[2];
+            var productKeyByte2 = decryptedKeyPacket[3];
+            var productKeyByte3 = decryptedKeyPacket[4];
+            var productKeyByte4 = decryptedKeyPacket[5];
 
-            var hex5 = parallelBytes[6];
-            var hex6 = parallelBytes[7];
-            var hex7 = parallelBytes[8];
-            var hex8 = parallelBytes[9];
+            var productKeyByte5 = decryptedKeyPacket[6];
+            var productKeyByte6 = decryptedKeyPacket[7];
+            var productKeyByte7 = decryptedKeyPacket[8];
+            var productKeyByte8 = decryptedKeyPacket[9];
 
-            var productKeyString = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", hex1.ToString("X2"), hex2.ToString("X2"), hex3.ToString("X2"), hex4.ToString("X2"), hex5.ToString("X2"), hex6.ToString("X2"), hex7.ToString("X2"), hex8.ToString("X2"));
+            var productKeyString = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", productKeyByte1.ToString("X2"), productKeyByte2.ToString("X2"), productKeyByte3.ToString("X2"), productKeyByte4.ToString("X2"), productKeyByte5.ToString("X2"), productKeyByte6.ToString("X2"), productKeyByte7.ToString("X2"), productKeyByte8.ToString("X2"));
 
-            output.SerialNumberUniqueKey = string.Format("{0}{1}{2}{3}{4}{5}", parallelBytes[10].ToString("X2"), parallelBytes[11].ToString("X2"), parallelBytes[12].ToString("X2"), parallelBytes[13].ToString("X2"), parallelBytes[14].ToString("X2"), parallelBytes[15].ToString("X2"));
+            output.SerialNumberUniqueKey = string.Format("{0}{1}{2}{3}{4}{5}", decryptedKeyPacket[10].ToString("X2"), decryptedKeyPacket[11].ToString("X2"), decryptedKeyPacket[12].ToString("X2"), decryptedKeyPacket[13].ToString("X2"), decryptedKeyPacket[14].ToString("X2"), decryptedKeyPacket[15].ToString("X2"));
             output.ProductKey = _productKey.DecryptProductKey(productKeyString);
             output.ProductKey.EncryptedKey = _productKeyFormatter.AddSpacesToKey(output.ProductKey.EncryptedKey);
 
