@@ -70,12 +70,12 @@ namespace BravaTor
         {
             var result = new LicenseFetchResult();
 
-            var licensesCodes = _licenseFetcher.GetLicenses();
-            if (licensesCodes != null)
+            var licenseCodes = _licenseFetcher.GetLicenses();
+            if (licenseCodes != null)
             {
                 var licenses = new List<License>();
 
-                licensesCodes.ToList().ForEach(lc => licenses.Add(ProcessLicenseCode(lc)));
+                licenseCodes.ToList().ForEach(lc => licenses.Add(ProcessLicenseCode(lc)));
 
                 var mergerResult = MergeLicenses(licenses);
 

@@ -82,8 +82,8 @@ namespace BravaTor
             }
 
 
-            var licenseManager = LicenseManagerFactory.GetSerialNumberInstance<HddSerialNumberUniqueKeyGenerator>();
-            var serialNumber = licenseManager.GenerateSerialNumber(response.Data.productKey);
+            var serialNumberGenerator = LicenseManagerFactory.GetSerialNumberInstance<HddSerialNumberUniqueKeyGenerator>();
+            var serialNumber = serialNumberGenerator.GenerateSerialNumber(response.Data.productKey);
 
             if (serialNumber == null || string.IsNullOrEmpty(serialNumber.SerialNumberKey.Trim()))
             {
