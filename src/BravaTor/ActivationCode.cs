@@ -84,8 +84,7 @@ namespace BravaTor
 
             var encryptedPacket = _encryption.Encrypt(activationCodePacket, cipherResolverResult.CipherKey, cipherResolverResult.CipherType);
 
-            var finalKeyStr = _productKeyFormatter.ConvertToString(encryptedPacket);
-            return finalKeyStr;
+            return _productKeyFormatter.ConvertToString(encryptedPacket);
         }
 
         public string RecalculateChecksumAndEncryptActivationCode(DTO.ActivationCode decryptedActivationCode)
@@ -179,9 +178,7 @@ namespace BravaTor
             
             var dateSerial = year + month + day;
 
-            var hexDateSerial = dateSerial.ToString("X6");
-
-            return hexDateSerial;
+            return dateSerial.ToString("X6");
         }
 
         private static DateTime ConvertFromDateSerialToDate(byte pSerial1, byte pSerial2, byte pSerial3)
@@ -193,15 +190,15 @@ namespace BravaTor
 
             var dateSerial = Convert.ToInt64(int.Parse(dateSerialStr, NumberStyles.HexNumber));
 
-            var yearPart = Convert.ToDouble(dateSerial) / Convert.ToDouble(CipherYear);
+            var yearPart = dateSerial / Convert.ToDouble(CipherYear);
 
             var year = Convert.ToInt32(Math.Floor(yearPart));
             
-            var monthPart = (dateSerial - Convert.ToInt64((year * CipherYear))) / Convert.ToDouble(CipherMonth);
+            var monthPart = (dateSerial - year * CipherYear) / Convert.ToDouble(CipherMonth);
             
             var month = Convert.ToInt32(Math.Floor(monthPart));
 
-            var dayPart = dateSerial - Convert.ToInt64((year * CipherYear)) - Convert.ToInt64((month * CipherMonth));
+            var dayPart = dateSerial - year * CipherYear - month * CipherMonth;
 
             var day = Convert.ToInt32(dayPart);
 

@@ -24,9 +24,8 @@ namespace BravaTor
             _licenses.Clear();
             _replacedLicenses.Clear();
 
-            foreach (var l in licenses)
+            foreach (var license in licenses)
             {
-                var license = l;
                 var topics = (Product)license.ActivationCode.Topics;
                 var products = Enum.GetValues(typeof(Product)).Cast<Product>();
 
@@ -55,9 +54,8 @@ namespace BravaTor
 
             result.ValidLicenses = new List<License>();
 
-            foreach (var l in _licenses.Values)
+            foreach (var license in _licenses.Values)
             {
-                var license = l;
                 if (!result.ValidLicenses.Contains(license))
                 {
                     result.ValidLicenses.Add(license);

@@ -16,8 +16,7 @@ namespace BravaTor.Extensions
             {
                 return null;
             }
-            var license = validLicenses.Last();
-            return license;
+            return validLicenses.Last();
         }
 
         /// <summary>
